@@ -96,7 +96,7 @@ namespace Norvetor.MBox
 
         private void btnASCOMConfigure_Click(object sender, EventArgs e)
         {
-            Type oType = Type.GetTypeFromProgID("ASCOM.MBox.Observing conditions");
+            Type oType = Type.GetTypeFromProgID(AppProperties.AscomDriverID);
             object oObject = Activator.CreateInstance(oType);
             oType.InvokeMember(
                 "SetupDialog",

@@ -6,7 +6,7 @@ using System.Threading;
 using System.Timers;
 using System.Windows.Forms;
 using Norvetor.MBox.UtilitySpace;
-using static Norvetor.MBox.MBox_SensorSpace.SensorData;
+using static SensorData;
 using Timer = System.Timers.Timer;
 
 namespace Norvetor.MBox.MBox_SensorSpace
@@ -99,7 +99,7 @@ namespace Norvetor.MBox.MBox_SensorSpace
         /// <returns>true (good) | false (crc error)</returns>
         public static bool IsValid(string sentence)
         {
-            var data_start = sentence.IndexOf('$') + 1;
+            var data_start = sentence.IndexOf('*') + 1;
             int data_len = sentence.Length - 1;
             return sentence.Substring(data_start, data_len - data_start) == GetChecksum(sentence);
         }
@@ -302,7 +302,7 @@ namespace Norvetor.MBox.MBox_SensorSpace
                 DoAutoSearch = true;
                 searching_MBox = true;
             }
-            else if (port.StartsWith(Properties.Settings.Default.AlpycaDeviceMenuText))
+            else if (!port.StartsWith(Properties.Settings.Default.AlpycaDeviceMenuText))
             {
                 if (mySerialPort == null)
                     mySerialPort = new SerialPort();
@@ -586,6 +586,7 @@ namespace Norvetor.MBox.MBox_SensorSpace
             {
                 try
                 {
+                    if (mySerialPort.BytesToRead > 0) DataReceivedHandler(mySerialPort, EventArgs.Empty);
                     if (SerialWrites.TryDequeue(out string str))
                     {
                         Console.WriteLine("Writing out:" + str);

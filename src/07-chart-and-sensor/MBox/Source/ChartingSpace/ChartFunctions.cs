@@ -21,6 +21,53 @@ namespace Norvetor.MBox.ChartingSpace
         private Double[] ZoomValues;
 
         /// <summary>
+        /// Builds the chart area and the sensor series on the main form's chart and hands on the chart's events
+        /// </summary>
+        public ChartFunctions(Form1 parent)
+        {
+            mainForm = parent;
+            DataChart = parent.GetChart();
+
+            ZoomValues = new Double[] { ChartProperties.ChartRange * 60, 1800, 3600, 7200, 14400, 43200, 86400 };
+            IndexNumbers = new Int32[] { ChartProperties.XAxisInterval, 5, 10, 20, 30, 120, 240 };
+
+            ChartArea area = new ChartArea("CursorArea");
+            area.BackColor = ChartProperties.BackgroundColor;
+            area.AxisX.LabelStyle.Format = ChartProperties.ChartXAxisLabelStyle;
+            area.AxisX.IntervalType = ChartProperties.XAxisIntervalType;
+            area.AxisX.Interval = ChartProperties.XAxisInterval;
+            area.AxisY.LabelStyle.Format = ChartProperties.ChartYAxisLabelStyle;
+            area.AxisY2.LabelStyle.Format = ChartProperties.ChartY2AxisLabelStyle;
+            area.CursorX.LineColor = ChartProperties.DesignLineColor;
+            area.CursorY.LineColor = ChartProperties.DesignLineColor;
+            DataChart.ChartAreas.Add(area);
+            DataChart.BackColor = ChartProperties.BackgroundColor;
+            DataChart.Palette = ChartProperties.ColorPalette;
+
+            foreach (String name in new String[] { "Temperature", "Pressure", "Dew Point", "Humidity" })
+            {
+                Series series = new Series(name);
+                series.ChartType = SeriesChartType.Line;
+                series.ChartArea = "CursorArea";
+                DataChart.Series.Add(series);
+            }
+            DataChart.Series["Temperature"].Color = ChartProperties.TempSeriesColor;
+            DataChart.Series["Pressure"].Color = ChartProperties.PressSeriesColor;
+            DataChart.Series["Pressure"].YAxisType = AxisType.Secondary;
+            DataChart.Series["Dew Point"].Color = ChartProperties.DewpSeriesColor;
+            DataChart.Series["Humidity"].Enabled = false; // kept for the export, not drawn on the temperature axis
+
+            ContextMenuStrip menu = new ContextMenuStrip();
+            menu.Items.Add("Export data points (CSV)", null, ExportDataPoints);
+            menu.Items.Add("Save chart as image", null, SaveChartAsJPG);
+            menu.Items.Add("Clear chart", null, ClearChart);
+            DataChart.ContextMenuStrip = menu;
+            DataChart.MouseEnter += MouseEnter;
+            DataChart.MouseLeave += MouseLeave;
+            DataChart.MouseWheel += Mousewheel;
+        }
+
+        /// <summary>
         /// Get-Set Implicit Property of (int)ChartRangeIndex
         /// </summary>
         public Int32 ChartRangeIndex
@@ -69,7 +116,7 @@ namespace Norvetor.MBox.ChartingSpace
             temp_int = DataChart.Series["Dew Point"].Points.AddXY(x, GetSensorValueTempDouble(SensorData.SensorDewpoint));
             DataChart.Series["Dew Point"].Points[temp_int].Color = ChartProperties.DewpSeriesColor;
 
-            temp_int = DataChart.Series["Humidity"].Points.AddXY(x, GetSensorValueTempDouble(SensorData.SensorHumidity));
+            temp_int = DataChart.Series["Humidity"].Points.AddXY(x, SensorData.SensorHumidity);
 
             SetChartXAxisMaximumMinimum(); // Sets the graph's X-Axis to the current viewing range
         }
