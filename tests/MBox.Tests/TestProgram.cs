@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Norvetor.MBox.AutoUpdaterSpace;
+using Norvetor.MBox.MBox_SensorSpace;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Norvetor.MBox.Tests
+{
+    /// <summary>
+    /// Starts the main window as Program.Main does, and reaches the parts the program joins
+    /// </summary>
+    internal static class TestProgram
+    {
+        private const BindingFlags Members = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
+
+        /// <summary>
+        /// Form1 with an update source that can't be reached and its timers stopped: the tests drive the ticks
+        /// </summary>
+        public static Form1 StartForm()
+        {
+            App.Startup.Bootstrapper.Initialize();
+            UpdaterProperties.UpdateSourceHTTPS = "http://127.0.0.1:9/version.txt";
+            var form = new Form1();
+            form.StopTimer();
+            StopTimer(form.GetDataSource());
+            return form;
+        }
+
+        public static void StopTimer(MBox_Sensor sensor)
+        {
+            ((System.Timers.Timer)Field(sensor, "writeTimer")).Stop();
+        }
+
+        public static object Field(object owner, string name)
+        {
+            return owner.GetType().GetField(name, Members).GetValue(owner);
+        }
+
+        public static object Call(object owner, string name, params object[] arguments)
+        {
+            return owner.GetType().GetMethod(name, Members).Invoke(owner, arguments);
+        }
+
+        /// <summary>
+        /// The commands MBox_Sensor has queued for the serial port
+        /// </summary>
+        public static string[] QueuedCommands()
+        {
+            var queue = (ConcurrentQueue<string>)typeof(MBox_Sensor).GetField("SerialWrites", Members).GetValue(null);
+            var commands = queue.ToArray();
+            while (queue.TryDequeue(out _)) { }
+            return commands;
+        }
+
+        /// <summary>
+        /// Double-clicks an offset label's handler and answers the offset dialog with the given entry
+        /// </summary>
+        public static void EnterOffset(Form1 form, string handler, string entry)
+        {
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (sender, e) =>
+            {
+                var dialog = Application.OpenForms.OfType<DialogInput>().FirstOrDefault();
+                if (dialog == null) return;
+                timer.Stop();
+                dialog.Controls.OfType<TextBox>().Single().Text = entry;
+                dialog.DialogResult = DialogResult.OK;
+            };
+            timer.Start();
+            Call(form, handler, null, null);
+            timer.Dispose();
+        }
+
+        public static void SetReadings(double temperature, double pressure, double humidity, double dewpoint)
+        {
+            SensorData.SensorTemp = temperature;
+            SensorData.SensorPress = pressure;
+            SensorData.SensorHumidity = humidity;
+            SensorData.SensorDewpoint = dewpoint;
+        }
+    }
+}
