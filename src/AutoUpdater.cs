@@ -58,18 +58,25 @@ namespace Norvetor.MBox.AutoUpdaterSpace
         /// <summary>
         /// Shows the changelog of the newer version; on Yes downloads and starts its setup and closes the program
         /// </summary>
-        private void OfferUpdate(object sender, RunWorkerCompletedEventArgs e)
+        private async void OfferUpdate(object sender, RunWorkerCompletedEventArgs e)
         {
             if (e.Result == null) return;
-            using (WebClient client = new WebClient())
+            try
             {
-                client.DownloadFile(UpdaterProperties.ChangelogURL, UpdaterProperties.ChangeLogFileName);
-                string question = "MBox " + e.Result + " is available.\n\n" + File.ReadAllText(UpdaterProperties.ChangeLogFileName) + "\n\nDownload and install it now?";
-                if (MessageBox.Show(question, AppProperties.Info, MessageBoxButtons.YesNo) != DialogResult.Yes) return;
-                client.DownloadFile(UpdaterProperties.DownloadURL, UpdaterProperties.DownloadFileName);
+                using (WebClient client = new WebClient())
+                {
+                    await client.DownloadFileTaskAsync(UpdaterProperties.ChangelogURL, UpdaterProperties.ChangeLogFileName);
+                    string question = "MBox " + e.Result + " is available.\n\n" + File.ReadAllText(UpdaterProperties.ChangeLogFileName) + "\n\nDownload and install it now?";
+                    if (MessageBox.Show(question, AppProperties.Info, MessageBoxButtons.YesNo) != DialogResult.Yes) return;
+                    await client.DownloadFileTaskAsync(UpdaterProperties.DownloadURL, UpdaterProperties.DownloadFileName);
+                }
+                Process.Start(UpdaterProperties.DownloadFileName);
+                mainForm.Close();
             }
-            Process.Start(UpdaterProperties.DownloadFileName);
-            mainForm.Close();
+            catch (Exception error)
+            {
+                MessageBox.Show("Unable to install the update: " + error.Message, AppProperties.Error, MessageBoxButtons.OK);
+            }
         }
     }
 }

@@ -302,7 +302,7 @@ namespace Norvetor.MBox
                     if (!Convert.ToString(ascomSubKey.GetValue("Name")).Equals("Platform", StringComparison.OrdinalIgnoreCase)) continue;
                     if (Convert.ToString(ascomSubKey.GetValue("Description")).IndexOf("DriverHelper, Version=6", StringComparison.CurrentCultureIgnoreCase) < 0) continue;
                     if (!Version.TryParse(Convert.ToString(ascomSubKey.GetValue("CurrentDotNetPlatformVersion")), out var version)) return false;
-                    if (version.Major < 6 || version.Minor < 5 || version.Revision < 3234) continue;
+                    if (version < new Version(6, 5, 0, 3234)) continue;
                     ascomPlatformVersionOk = true;
                     break;
                 }

@@ -114,15 +114,15 @@ namespace Norvetor.MBox
 
         private void btnOk_Click(object sender, EventArgs e)
         {
-            Properties.Settings.Default.ComPortSelected = cbComPort.Items[cbComPort.SelectedIndex].ToString();
+            Properties.Settings.Default.ComPortSelected = cbComPort.Text;
             Properties.Settings.Default.WriteBoltwoodFile = cbWriteBoltwoodFile.Checked;
-            Properties.Settings.Default.DataSource = cbDataSource.Items[cbDataSource.SelectedIndex].ToString();
+            Properties.Settings.Default.DataSource = cbDataSource.Text;
+            Properties.Settings.Default.UnitsIndex = (short)cbUnits.SelectedIndex;
             Properties.Settings.Default.Save();
 
             mainForm.DataSourceInvalidateData();
             mainForm.DataSourceReInitDataSource();
 
-            Properties.Settings.Default.UnitsIndex = (short)cbUnits.SelectedIndex;
             Close();
         }
 

@@ -4,7 +4,11 @@ set -eo pipefail
 cd "$(dirname "$0")/.."
 dotnet build tests/MBox.Tests/MBox.Tests.csproj -nologo -v q
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
-run=(mono "$runner" tests/MBox.Tests/bin/Debug/net48/MBox.Tests.dll -noappdomain)
+# The serial-port test opens a pty (see stubs/ptyshim.c); the ASCOM test writes its registry keys into a folder of its own
+bin=$PWD/tests/MBox.Tests/bin
+gcc -shared -fPIC -o "$bin/ptyshim.so" stubs/ptyshim.c -ldl
+rm -rf "$bin/registry"
+run=(env LD_PRELOAD="$bin/ptyshim.so" MONO_REGISTRY_PATH="$bin/registry" mono "$runner" "$bin/Debug/net48/MBox.Tests.dll" -noappdomain)
 [ -n "$DISPLAY" ] || run=(xvfb-run -a "${run[@]}")
 status=0
 "${run[@]}" | tee /tmp/mbox-tests.log || status=$?

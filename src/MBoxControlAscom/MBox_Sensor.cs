@@ -313,6 +313,8 @@ namespace Norvetor.MBox.MBox_SensorSpace
                 mySerialPort.DataBits = 8;
                 mySerialPort.Handshake = Handshake.None;
                 mySerialPort.PortName = port;
+                mySerialPort.ReadTimeout = 500;
+                mySerialPort.DataReceived -= new SerialDataReceivedEventHandler(DataReceivedHandler);
                 mySerialPort.DataReceived += new SerialDataReceivedEventHandler(DataReceivedHandler);
 
                 try
@@ -360,7 +362,7 @@ namespace Norvetor.MBox.MBox_SensorSpace
         /// </summary>
         public string GetComPortName()
         {
-            if (mySerialPort.IsOpen)
+            if (mySerialPort != null && mySerialPort.IsOpen)
                 return mySerialPort.PortName;
             else
                 return "";
@@ -632,13 +634,18 @@ namespace Norvetor.MBox.MBox_SensorSpace
 
             try
             {
-                string outdata = sp.ReadLine();
+                string outdata;
+                lock (sp) outdata = sp.ReadLine();
                 Console.WriteLine("Received " + outdata);
                 ProcessTicket(outdata);
             }
             catch (System.IO.IOException)
             {
                 // We don't care about random disconnects...
+            }
+            catch (TimeoutException)
+            {
+                // No whole line arrived in time
             }
             catch (Exception except)
             {

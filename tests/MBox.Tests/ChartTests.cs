@@ -65,6 +65,7 @@ namespace Norvetor.MBox.Tests
             var chart = form.GetChart();
             var functions = (ChartFunctions)TestProgram.Field(form, "theChart");
             var file = Path.GetTempFileName();
+            form.Show();
             try
             {
                 TestProgram.SetReadings(21.5, 1013.25, 45, 8.9);
@@ -85,6 +86,7 @@ namespace Norvetor.MBox.Tests
                 chart.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(item => item.Text == "Clear chart").PerformClick();
                 Assert.Equal(0, chart.Series["Temperature"].Points.Count);
                 Assert.Equal(0, chart.Series["Pressure"].Points.Count);
+                Assert.Equal(0, chart.Series["Humidity"].Points.Count);
             }
             finally
             {

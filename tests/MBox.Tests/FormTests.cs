@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
+using System.Windows.Forms;
+using Microsoft.Win32;
 using Norvetor.MBox.Properties;
 using Xunit;
 
@@ -77,6 +79,57 @@ namespace Norvetor.MBox.Tests
             finally
             {
                 DeleteUserConfig();
+            }
+        }
+
+        [Fact]
+        public void SetupOkSavesATypedPortAndTheChosenUnits()
+        {
+            DeleteUserConfig();
+            var form = TestProgram.StartForm();
+            var setup = new SetupDialog(form);
+            try
+            {
+                var port = (ComboBox)TestProgram.Field(setup, "cbComPort");
+                port.SelectedIndex = -1;
+                port.Text = "/dev/ttyUSB7";
+                ((ComboBox)TestProgram.Field(setup, "cbUnits")).SelectedIndex = 1;
+
+                TestProgram.Call(setup, "btnOk_Click", null, EventArgs.Empty);
+                TestProgram.StopTimer(form.GetDataSource());
+                var reloaded = new Settings();
+
+                Assert.Equal("/dev/ttyUSB7", reloaded.ComPortSelected);
+                Assert.Equal(1, reloaded.UnitsIndex);
+            }
+            finally
+            {
+                DeleteUserConfig();
+                Settings.Default.Reload();
+                form.Dispose();
+            }
+        }
+
+        [Fact]
+        public void AscomSourceIsOfferedFromPlatformVersion65Build3234On()
+        {
+            var platform = Registry.LocalMachine.CreateSubKey(@"Software\ASCOM\Platform");
+            platform.SetValue("Name", "Platform");
+            platform.SetValue("Description", "ASCOM Platform, DriverHelper, Version=6.0.0.0");
+            Registry.LocalMachine.CreateSubKey(@"Software\ASCOM\ObservingConditions Drivers\ASCOM.MBox.ObservingConditions");
+            platform.SetValue("CurrentDotNetPlatformVersion", "7.0.1.4161");
+            var form = TestProgram.StartForm();
+            try
+            {
+                Assert.True(form.AscomPresent);
+
+                platform.SetValue("CurrentDotNetPlatformVersion", "6.5.0.3200");
+                Assert.False((bool)TestProgram.Call(form, "MBoxAscomDriverPresent"));
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(@"Software\ASCOM");
+                form.Dispose();
             }
         }
 

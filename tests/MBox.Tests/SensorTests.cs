@@ -1,4 +1,9 @@
+using System;
+using System.Diagnostics;
 using System.IO;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Norvetor.MBox.MBox_SensorSpace;
 using Norvetor.MBox.Properties;
 using Xunit;
@@ -50,6 +55,45 @@ namespace Norvetor.MBox.Tests
 
             Assert.Equal(21.5, SensorData.SensorTemp);
             Assert.Equal(1013.25, SensorData.SensorPress);
+        }
+
+        /// <summary>
+        /// The sensor's port is one end of a pty pair made by socat; the test writes the device's lines into the other end
+        /// </summary>
+        [Fact]
+        public void SerialLinkReadsTicketsAndAPartialLineDoesNotHoldTheTimer()
+        {
+            var port = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            var link = Process.Start("socat", $"pty,raw,echo=0,link={port} pty,raw,echo=0,link={port}-device");
+            var sensor = new MBox_Sensor(null);
+            TestProgram.StopTimer(sensor);
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => File.Exists(port) && File.Exists(port + "-device"), 5000));
+                using (var device = new FileStream(port + "-device", FileMode.Open))
+                {
+                    Assert.Equal("", sensor.GetComPortName());
+                    sensor.Connect(port);
+                    var lines = Encoding.ASCII.GetBytes(SensorLine + "\n$MBox Series");
+                    device.Write(lines, 0, lines.Length);
+                    device.Flush();
+                    Thread.Sleep(200);
+
+                    var ticks = Task.Run(() => { sensor.TimerEvent(null, null); sensor.TimerEvent(null, null); });
+
+                    Assert.True(ticks.Wait(TimeSpan.FromSeconds(5)), "a partial line held the timer");
+                    Assert.Equal(21.5, SensorData.SensorTemp);
+                    Assert.Equal(port, sensor.GetComPortName());
+                }
+            }
+            finally
+            {
+                sensor.Cleanup();
+                link.Kill();
+                File.Delete(port);
+                File.Delete(port + "-device");
+            }
+            Assert.Equal("", sensor.GetComPortName());
         }
 
         [Fact]

@@ -76,6 +76,29 @@ namespace Norvetor.MBox.Tests
             timer.Dispose();
         }
 
+        /// <summary>
+        /// Runs the action and waits, pumping messages, for the message box it leads to; closes it and returns its caption
+        /// </summary>
+        public static string AnswerMessageBox(Action action)
+        {
+            string caption = null;
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (sender, e) =>
+            {
+                var box = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Modal);
+                if (box == null) return;
+                timer.Stop();
+                caption = box.Text;
+                box.Close();
+            };
+            timer.Start();
+            action();
+            var deadline = DateTime.Now.AddSeconds(10);
+            while (caption == null && DateTime.Now < deadline) Application.DoEvents();
+            timer.Dispose();
+            return caption;
+        }
+
         public static void SetReadings(double temperature, double pressure, double humidity, double dewpoint)
         {
             SensorData.SensorTemp = temperature;

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Threading.Tasks;
 using Norvetor.MBox.AutoUpdaterSpace;
@@ -47,6 +48,27 @@ namespace Norvetor.MBox.Tests
 
             Assert.True(check.Wait(TimeSpan.FromSeconds(20)), "the check waited for an answer (a message box)");
             Assert.Null(check.Result);
+        }
+
+        [Fact]
+        public void AFailedDownloadOfTheNewerVersionIsReported()
+        {
+            var form = TestProgram.StartForm();
+            var changelog = UpdaterProperties.ChangelogURL;
+            UpdaterProperties.ChangelogURL = new Uri(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt")).AbsoluteUri;
+            try
+            {
+                var offered = new RunWorkerCompletedEventArgs(new Version(99, 0), null, false);
+
+                var caption = TestProgram.AnswerMessageBox(() => TestProgram.Call(TestProgram.Field(form, "theUpdater"), "OfferUpdate", null, offered));
+
+                Assert.Equal(AppProperties.Error, caption);
+            }
+            finally
+            {
+                UpdaterProperties.ChangelogURL = changelog;
+                form.Dispose();
+            }
         }
 
         [Fact]

@@ -152,7 +152,7 @@ namespace Norvetor.MBox.ChartingSpace
         /// </summary>
         private void ExportChartSeries(Object sender, DoWorkEventArgs e)
         {
-            DataSet Data = (DataSet)DataChart.DataManipulator.ExportSeriesValues();
+            DataSet Data = (DataSet)DataChart.Invoke(new Func<DataSet>(DataChart.DataManipulator.ExportSeriesValues));
             StringBuilder s = new StringBuilder();
 
             // Header line, one caption for each column of every series
@@ -359,6 +359,7 @@ namespace Norvetor.MBox.ChartingSpace
             DataChart.Series["Temperature"].Points.Clear();
             DataChart.Series["Pressure"].Points.Clear();
             DataChart.Series["Dew Point"].Points.Clear();
+            DataChart.Series["Humidity"].Points.Clear();
 
             // Updates the chart and adds the first point
             SetChartXAxisMaximumMinimum();
