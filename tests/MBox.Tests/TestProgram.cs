@@ -19,7 +19,8 @@ namespace Norvetor.MBox.Tests
         private const BindingFlags Members = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
 
         /// <summary>
-        /// Form1 with an update source that can't be reached and its timers stopped: the tests drive the ticks
+        /// Form1 with an update source that can't be reached and its timers stopped: the tests drive the ticks.
+        /// Waits for the form's update check, so that no later change of the source reaches it.
         /// </summary>
         public static Form1 StartForm()
         {
@@ -28,6 +29,8 @@ namespace Norvetor.MBox.Tests
             var form = new Form1();
             form.StopTimer();
             StopTimer(form.GetDataSource());
+            var check = (System.ComponentModel.BackgroundWorker)Field(Field(form, "theUpdater"), "UpdateThread");
+            while (check.IsBusy) Application.DoEvents();
             return form;
         }
 
@@ -62,41 +65,33 @@ namespace Norvetor.MBox.Tests
         /// </summary>
         public static void EnterOffset(Form1 form, string handler, string entry)
         {
-            var timer = new Timer { Interval = 50 };
-            timer.Tick += (sender, e) =>
+            AnswerDialog(() => Call(form, handler, null, null), dialog =>
             {
-                var dialog = Application.OpenForms.OfType<DialogInput>().FirstOrDefault();
-                if (dialog == null) return;
-                timer.Stop();
                 dialog.Controls.OfType<TextBox>().Single().Text = entry;
                 dialog.DialogResult = DialogResult.OK;
-            };
-            timer.Start();
-            Call(form, handler, null, null);
-            timer.Dispose();
+            });
         }
 
         /// <summary>
-        /// Runs the action and waits, pumping messages, for the message box it leads to; closes it and returns its caption
+        /// Runs the action and waits, pumping messages, for the modal dialog (or message box) it leads to, and answers it
         /// </summary>
-        public static string AnswerMessageBox(Action action)
+        public static void AnswerDialog(Action action, Action<Form> answer)
         {
-            string caption = null;
+            var answered = false;
             var timer = new Timer { Interval = 50 };
             timer.Tick += (sender, e) =>
             {
-                var box = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Modal);
-                if (box == null) return;
+                var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Modal);
+                if (dialog == null) return;
                 timer.Stop();
-                caption = box.Text;
-                box.Close();
+                answer(dialog);
+                answered = true;
             };
             timer.Start();
             action();
             var deadline = DateTime.Now.AddSeconds(10);
-            while (caption == null && DateTime.Now < deadline) Application.DoEvents();
+            while (!answered && DateTime.Now < deadline) Application.DoEvents();
             timer.Dispose();
-            return caption;
         }
 
         public static void SetReadings(double temperature, double pressure, double humidity, double dewpoint)

@@ -59,8 +59,10 @@ namespace Norvetor.MBox.Tests
             try
             {
                 var offered = new RunWorkerCompletedEventArgs(new Version(99, 0), null, false);
+                string caption = null;
 
-                var caption = TestProgram.AnswerMessageBox(() => TestProgram.Call(TestProgram.Field(form, "theUpdater"), "OfferUpdate", null, offered));
+                TestProgram.AnswerDialog(() => TestProgram.Call(TestProgram.Field(form, "theUpdater"), "OfferUpdate", null, offered),
+                    box => { caption = box.Text; box.Close(); });
 
                 Assert.Equal(AppProperties.Error, caption);
             }
