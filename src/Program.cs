@@ -27,13 +27,13 @@ namespace Norvetor.MBox
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void Application_ThreadException(object sender, ThreadExceptionEventArgs e)
         {
-            MessageBox.Show(e.Exception.Message, ResourceLookup.ResourceStrings.ol99ukmDA(2980));
+            MessageBox.Show(e.Exception.Message, ResourceLookup.ResourceStrings.GetString(2980));
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            MessageBox.Show((e.ExceptionObject as Exception)?.Message, ResourceLookup.ResourceStrings.ol99ukmDA(3036));
+            MessageBox.Show((e.ExceptionObject as Exception)?.Message, ResourceLookup.ResourceStrings.GetString(3036));
         }
     }
 }

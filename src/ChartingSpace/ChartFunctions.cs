@@ -444,7 +444,7 @@ namespace Norvetor.MBox.ChartingSpace
         /// </summary>
         private static string LookupText(int id)
         {
-            return (string)ResourceLookup.ResourceStrings.ol99ukmDA(id);
+            return (string)ResourceLookup.ResourceStrings.GetString(id);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace Norvetor.MBox.ResourceLookup
         /// <summary>
         /// Returns the text stored under the given id
         /// </summary>
-        public static string ol99ukmDA(int id)
+        public static string GetString(int id)
         {
             return Table[id];
         }

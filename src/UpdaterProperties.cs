@@ -34,7 +34,7 @@ namespace Norvetor.MBox.AutoUpdaterSpace
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object LookupString(int c)
         {
-            return ResourceLookup.ResourceStrings.ol99ukmDA(c);
+            return ResourceLookup.ResourceStrings.GetString(c);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
