@@ -143,7 +143,7 @@ namespace Norvetor.MBox
             }
             firmwareFileName = openFileDialog.FileName;
 
-            string comPort = (string)mainForm.DataSourceGetConnectionPort();
+            string comPort = mainForm.DataSourceGetConnectionPort();
             if (comPort == null)
             {
                 MessageBox.Show("Необходимо выбрать COM-порт.", "Внимание!",

@@ -10,13 +10,13 @@ namespace Norvetor.MBox.AutoUpdaterSpace
         static UpdaterProperties()
         {
             TriggerInitialization();
-            ChangeLogFileName = (string)ConcatStrings(GetTempDirectory(), LookupString(6928));
-            ChangelogURL = (string)LookupString(6958);
-            DownloadFileName = (string)ConcatStrings(GetTempDirectory(), LookupString(6980));
-            DownloadURL = (string)LookupString(7002);
+            ChangeLogFileName = ConcatStrings(GetTempDirectory(), LookupString(6928));
+            ChangelogURL = LookupString(6958);
+            DownloadFileName = ConcatStrings(GetTempDirectory(), LookupString(6980));
+            DownloadURL = LookupString(7002);
             Separator = '=';
-            UpdateSourceHTTPS = (string)LookupString(7022);
-            VersionInfo = (string)LookupString(7116);
+            UpdateSourceHTTPS = LookupString(7022);
+            VersionInfo = LookupString(7116);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -26,21 +26,21 @@ namespace Norvetor.MBox.AutoUpdaterSpace
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetTempDirectory()
+        internal static string GetTempDirectory()
         {
             return System.IO.Path.GetTempPath();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object LookupString(int c)
+        internal static string LookupString(int id)
         {
-            return ResourceLookup.ResourceStrings.GetString(c);
+            return ResourceLookup.ResourceStrings.GetString(id);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object ConcatStrings(object c, object e)
+        internal static string ConcatStrings(string directory, string fileName)
         {
-            return string.Concat((string)c, (string)e);
+            return string.Concat(directory, fileName);
         }
 
         public static string DownloadURL;

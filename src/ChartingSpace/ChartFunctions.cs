@@ -444,7 +444,7 @@ namespace Norvetor.MBox.ChartingSpace
         /// </summary>
         private static string LookupText(int id)
         {
-            return (string)ResourceLookup.ResourceStrings.GetString(id);
+            return ResourceLookup.ResourceStrings.GetString(id);
         }
     }
 }
