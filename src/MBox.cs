@@ -413,7 +413,7 @@ namespace Norvetor.MBox
                 SensorData.SensorPress != SensorData.invalid_pressure && NextChartUpdate < DateTime.Now)
             {
                 theChart.AddDataPoint();
-                NextChartUpdate = DateTime.Now.AddSeconds(5);
+                NextChartUpdate = DateTime.Now.AddSeconds(AppProperties.Chartupdate_Seconds);
             }
 
             TenSecondTimer++;

@@ -170,7 +170,7 @@ namespace Norvetor.MBox.MBox_SensorSpace
                             if (!double.TryParse(ticket.Substring(pntr + 1, ticket.IndexOf('*', pntr + 1) - pntr - 1).
                                                                         Replace(" ", System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator),
                                                                         out SensorFirmware))
-                                SensorFirmware = 0;
+                                SensorFirmware = invalid_firmware;
                             break;
                         default:
                             break;
