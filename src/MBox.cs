@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Resources;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Norvetor.MBox.AutoUpdaterSpace;
 using Norvetor.MBox.ChartingSpace;
@@ -65,7 +64,6 @@ namespace Norvetor.MBox
             set { lChartRange.Text = value; }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Form1()
         {
             NextChartUpdate = DateTime.Now;
@@ -88,31 +86,26 @@ namespace Norvetor.MBox
             timer1.Start();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void ChangeCursor(bool st)
         {
             Cursor = st ? Cursors.Arrow : Cursors.Cross;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void DataSourceCloseConnection()
         {
             theSource?.CloseConnection();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string DataSourceGetConnectionPort()
         {
             return theSource != null ? theSource.GetConnectionPort() : null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void DataSourceInvalidateData()
         {
             if (theSource != null) MBox_Sensor.InvalidateTicket();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void DataSourceReInitDataSource()
         {
             if (theSource != null)
@@ -125,25 +118,21 @@ namespace Norvetor.MBox
             theSource.Init(Settings.Default.DataSource, Settings.Default.ComPortSelected);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Chart GetChart()
         {
             return DataChart;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetComPort()
         {
             return Settings.Default.ComPortSelected;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public MBox_Sensor GetDataSource()
         {
             return theSource;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsOnScreen(Form form)
         {
             foreach (var screen in Screen.AllScreens)
@@ -154,31 +143,26 @@ namespace Norvetor.MBox
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool SensorIsConnected()
         {
             return theSource != null ? theSource.IsConnected() : false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void StartTimer()
         {
             timer1.Start();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void StopTimer()
         {
             timer1.Stop();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void btnClose_Click(object sender, EventArgs e)
         {
             Application.Exit();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void btnSetup_Click(object sender, EventArgs e)
         {
             var setupDialog = new SetupDialog(this);
@@ -186,19 +170,16 @@ namespace Norvetor.MBox
             setupDialog.ShowDialog();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ChartGetToolTipText(object sender, ToolTipEventArgs e)
         {
             theChart.GetToolTipText(sender, e);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ChartMouseMove(object sender, MouseEventArgs e)
         {
             theChart.MouseMove(sender, e);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void Form1_FormClosing(object sender, FormClosingEventArgs e)
         {
             Settings.Default.Location = Location;
@@ -213,7 +194,6 @@ namespace Norvetor.MBox
             GC.Collect();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string GetSensorValueTemp(double val, double invalid_value, bool offset = false)
         {
             if (val == invalid_value) return "N/A";
@@ -223,7 +203,6 @@ namespace Norvetor.MBox
             return val.ToString("F2");
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void InputNewOffset(string text, int ID)
         {
             var caption = "";
@@ -266,25 +245,21 @@ namespace Norvetor.MBox
             dialog.Dispose();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void lHumidityOffsetDoubleClick(object sender, MouseEventArgs e)
         {
             InputNewOffset("Enter new humidity offset [%]", 2);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void lPressOffsetDoubleClick(object sender, MouseEventArgs e)
         {
             InputNewOffset("Enter new pressure offset [hPa]", 1);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void lTempOffsetDoubleClick(object sender, MouseEventArgs e)
         {
             InputNewOffset("Enter new temperature offset " + (Settings.Default.UnitsIndex == 1 ? "[F]" : "[C]"), 0);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool MBoxAscomDriverPresent()
         {
             var ascomPlatformVersionOk = false;
@@ -314,7 +289,6 @@ namespace Norvetor.MBox
             return ascomPlatformVersionOk & ascomDriverInstalled;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnLoad(object sender, EventArgs e)
         {
             Location = Settings.Default.Location;
@@ -327,13 +301,11 @@ namespace Norvetor.MBox
             WindowState = FormWindowState.Normal;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnMouseMove(object sender, MouseEventArgs e)
         {
             ChangeCursor(true);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetText(Label label, string text)
         {
             void SetDelegate()
@@ -345,7 +317,6 @@ namespace Norvetor.MBox
             else label.Text = text;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void timer1_Tick(object sender, EventArgs e)
         {
             if (theSource != null)
@@ -470,7 +441,6 @@ namespace Norvetor.MBox
             File.WriteAllLines(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\Boltwood.txt", new[] { boltwoodLine });
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void Dispose(bool disposing)
         {
             if (disposing && components != null)
@@ -487,7 +457,6 @@ namespace Norvetor.MBox
         ///     Required method for Designer support - do not modify
         ///     the contents of this method with the code editor.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void InitializeComponent()
         {
             components = new Container();

@@ -9,7 +9,6 @@ namespace Norvetor.MBox
         /// <summary>
         ///  The main entry point for the application.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         [STAThread]
         static void Main()
         {
@@ -24,13 +23,11 @@ namespace Norvetor.MBox
             Application.Run(new Form1());
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void Application_ThreadException(object sender, ThreadExceptionEventArgs e)
         {
             MessageBox.Show(e.Exception.Message, ResourceLookup.ResourceStrings.GetString(2980));
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
             MessageBox.Show((e.ExceptionObject as Exception)?.Message, ResourceLookup.ResourceStrings.GetString(3036));

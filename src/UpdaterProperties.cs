@@ -1,12 +1,10 @@
 using System.IO;
-using System.Runtime.CompilerServices;
 
 
 namespace Norvetor.MBox.AutoUpdaterSpace
 {
     public static class UpdaterProperties
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static UpdaterProperties()
         {
             TriggerInitialization();
@@ -19,25 +17,21 @@ namespace Norvetor.MBox.AutoUpdaterSpace
             VersionInfo = LookupString(7116);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void TriggerInitialization()
         {
             App.Startup.Bootstrapper.Initialize();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string GetTempDirectory()
         {
             return System.IO.Path.GetTempPath();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string LookupString(int id)
         {
             return ResourceLookup.ResourceStrings.GetString(id);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string ConcatStrings(string directory, string fileName)
         {
             return string.Concat(directory, fileName);
